@@ -108,7 +108,7 @@ namespace Launcher.Controllers
                     _logger.LogError("[UpdateDownloadAsync] SHA256 mismatch : " + filename);
                     try
                     {
-                        File.Delete(filename);
+                        System.IO.File.Delete(filename);
                     }
                     catch (Exception e)
                     {
@@ -174,7 +174,7 @@ namespace Launcher.Controllers
             {
                 byte[] hash;
                 using (var sha = SHA256.Create())
-                using (var fs = File.OpenRead(filename))
+                using (var fs = System.IO.File.OpenRead(filename))
                 {
                     hash = sha.ComputeHash(fs);
                 }

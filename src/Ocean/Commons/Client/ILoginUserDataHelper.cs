@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Client
+{
+    public interface ILoginUserDataHelper
+    {
+        string GetAccId();
+    }
+}

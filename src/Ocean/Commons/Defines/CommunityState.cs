@@ -1,0 +1,8 @@
+namespace Ocean.Commons.Defines
+{
+    public enum CommunityState
+    {
+        Online,
+        Offline
+    }
+}

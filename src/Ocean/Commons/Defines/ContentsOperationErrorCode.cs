@@ -1,0 +1,10 @@
+namespace Ocean.Commons.Defines
+{
+    public enum ContentsOperationErrorCode
+    {
+        None,
+        PlayNotFound,
+        FailedRequest,
+        FailedPlay
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ocean.Commons.Defines
+{
+    public enum FriendType
+    {
+        Friend,
+        Pending,
+        Requests
+    }
+}

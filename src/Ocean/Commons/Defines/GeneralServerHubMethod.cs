@@ -1,0 +1,9 @@
+namespace Ocean.Commons.Defines
+{
+    public enum GeneralServerHubMethod
+    {
+        SendLoginState,
+        SendProfile,
+        SendLoginStateSettings
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ocean.Commons.Defines
+{
+    public enum LauncherAction
+    {
+        Login,
+        Logout,
+        Quit,
+        StopService,
+        LauncherUpdate
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ocean.Commons.Defines
+{
+    public enum LoginState
+    {
+        Success,
+        AuthenticationFailure,
+        SuspensionPenalty,
+        SuspensionPenaltyIndefinitely
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ocean.Commons.Defines
+{
+    public enum LoginType
+    {
+        None,
+        SSO,
+        V2,
+        V3
+    }
+}

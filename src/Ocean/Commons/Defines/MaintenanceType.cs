@@ -1,0 +1,8 @@
+namespace Ocean.Commons.Defines
+{
+    public enum MaintenanceType
+    {
+        All,
+        Social
+    }
+}

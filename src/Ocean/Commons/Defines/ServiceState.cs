@@ -1,0 +1,10 @@
+namespace Ocean.Commons.Defines
+{
+    public enum ServiceState
+    {
+        Idle,
+        Executing,
+        AccountChecking,
+        InstallingUpdating
+    }
+}

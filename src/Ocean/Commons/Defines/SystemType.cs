@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Defines
+{
+    public enum SystemType
+    {
+        Client
+    }
+}

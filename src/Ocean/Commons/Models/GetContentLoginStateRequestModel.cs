@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Models
+{
+    public class GetContentLoginStateRequestModel
+    {
+        public string access_token { get; set; }
+    }
+}

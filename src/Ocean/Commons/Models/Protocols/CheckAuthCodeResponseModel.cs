@@ -1,0 +1,6 @@
+namespace Ocean.Commons.Models.Protocols
+{
+    public class CheckAuthCodeResponseModel
+    {
+    }
+}

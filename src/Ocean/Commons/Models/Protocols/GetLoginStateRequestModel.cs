@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Models.Protocols
+{
+    public class GetLoginStateRequestModel
+    {
+        public string access_token { get; set; }
+    }
+}

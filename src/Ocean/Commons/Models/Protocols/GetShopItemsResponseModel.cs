@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Models.Protocols
+{
+    public class GetShopItemsResponseModel
+    {
+        public ShopInfo shopInfo { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ocean.Commons.Models.Protocols.Social
+{
+    public class GroupListResponseModel
+    {
+        public object groups { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class ContactInterruptResponseModel
+    {
+        public bool isInterruptInfo { get; set; }
+    }
+}

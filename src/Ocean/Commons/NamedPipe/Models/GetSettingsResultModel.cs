@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class GetSettingsResultModel
+    {
+        public List<InstallationInfo> options { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class InstallationInfo
+    {
+        public string content_name { get; set; }
+        public string install_location { get; set; }
+        public string install_dir_name { get; set; }
+        public bool installed { get; set; }
+    }
+}

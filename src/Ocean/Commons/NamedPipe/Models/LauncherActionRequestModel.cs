@@ -1,0 +1,6 @@
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class LauncherActionRequestModel : LauncherActionBaseModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class SendAppStartRequest
+    {
+        public string exePath { get; set; }
+        public string arguments { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using Ocean.Commons.Defines;
+
+namespace Ocean.Commons.NamedPipe.Models
+{
+    public class ServiceStateResultModel
+    {
+        public ServiceState serviceState { get; set; }
+    }
+}

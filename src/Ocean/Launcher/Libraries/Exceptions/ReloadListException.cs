@@ -1,0 +1,8 @@
+using System;
+
+namespace Ocean.Launcher.Libraries.Exceptions
+{
+    public class ReloadListException : Exception
+    {
+    }
+}

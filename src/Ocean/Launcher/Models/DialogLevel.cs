@@ -1,0 +1,8 @@
+namespace Ocean.Launcher.Models
+{
+    public enum DialogLevel
+    {
+        Info = 0,
+        Error,
+    }
+}

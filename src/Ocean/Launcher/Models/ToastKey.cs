@@ -1,0 +1,7 @@
+namespace Ocean.Launcher.Models
+{
+    public enum ToastKey
+    {
+        ContentStartLauncherMinimize = 0,
+    }
+}

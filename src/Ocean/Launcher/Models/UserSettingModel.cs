@@ -1,0 +1,12 @@
+using Ocean.Commons.Defines;
+
+namespace Ocean.Launcher.Models
+{
+    /// <summary>
+    /// An account's launcher settings.
+    /// </summary>
+    public class UserSettingModel
+    {
+        public LanguageDefine Language { get; set; }
+    }
+}

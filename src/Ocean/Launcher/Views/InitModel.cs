@@ -1,0 +1,9 @@
+namespace Ocean.Launcher.Views
+{
+    /// <summary>
+    /// Model of Init/Index.
+    /// </summary>
+    public class InitModel
+    {
+    }
+}
