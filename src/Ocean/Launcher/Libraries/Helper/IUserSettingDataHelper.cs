@@ -73,6 +73,18 @@ namespace Ocean.Launcher.Libraries.Helper
         /// Keeps the content list (PC and browser contents) and the launcher release notes.
         /// </summary>
         void SetContentList(List<Ocean.Commons.Models.Protocols.ContentInfo> contents, LauncherReleaseNotes releaseNotes);
+        /// <summary>
+        /// Release notes kept from the content list (release notes window).
+        /// </summary>
+        LauncherReleaseNotes GetLauncherReleaseNotes();
+        /// <summary>
+        /// The bridge's install settings of every content (settings view).
+        /// </summary>
+        List<InstallationInfo> GetBsOptions();
+        /// <summary>
+        /// The account's settings file (settings view).
+        /// </summary>
+        UserSettingModel GetUserSettings();
         void SetContentAddData(ContentTabResponseModel contentTab);
         void SetContentUniqueConfigList(string cuid, object uniqueConfigs);
         List<UserSettingTheme> GetSettingsTheme();
