@@ -2,9 +2,13 @@
 // Electron. It renders nothing. Like the real host (ElectronNET.Host/main.js of ElectronNET 13.5.1) it
 // opens the socket.io 2 server that ElectronNET.API connects to, starts the launcher
 // (`dotnet Launcher.dll /electronPort=P /electronWebPort=W`) and answers the socket events the API
-// emits. "Loading" a URL in a window is an HTTP GET with the host's cookie jar, following redirects.
+// emits. "Loading" a URL in a window is an HTTP GET with the host's cookie jar, following redirects (and meta refresh).
 // Every event is printed as one JSON line on stdout (diagnostics go to stderr) and kept; a person's
-// actions come in on a JSON control port (127.0.0.1).
+// actions come in on a JSON control port (127.0.0.1): GET /windows, GET /events[?after=seq],
+// POST /ipc, /navigate, /close, /tray, /open-dialog.
+// Environment: ELECTRON_PORT (8000), ELECTRON_WEB_PORT (8001), ELECTRON_CONTROL_PORT (8002),
+// LAUNCHER_DLL, LAUNCHER_CWD, ELECTRON_LOAD_DELAY_MS (100). Own argv: `--switch[=value]...` are
+// the host's switches (HasSwitch); anything after them (or after `--`) is passed to the launcher.
 'use strict';
 const http = require('http');
 const path = require('path');
@@ -94,7 +98,7 @@ function electronCookie(c) {
     expirationDate: c.expires === null ? undefined : c.expires / 1000 };
 }
 
-// GET url with the jar, following redirects; returns { url, status } of the last response.
+// GET url with the jar, following redirects and meta refresh; returns { url, status } of the last response.
 async function httpGet(startUrl) {
   let url = new URL(startUrl);
   for (let hops = 0; hops < 20; hops++) {
@@ -104,9 +108,12 @@ async function httpGet(startUrl) {
     if (cookie) headers.cookie = cookie;
     const res = await fetch(url, { redirect: 'manual', headers });
     storeCookies(url, res.headers.getSetCookie());
-    await res.arrayBuffer();
+    const body = await res.text();
     const location = res.headers.get('location');
     if (res.status >= 300 && res.status < 400 && location) { url = new URL(location, url); continue; }
+    // A page's <meta http-equiv="refresh" content="0; url=..."> is followed like a redirect.
+    const refresh = /<meta[^>]+http-equiv=["']?refresh["']?[^>]*content=["']?\s*\d+\s*;\s*url=([^"'>]+)/i.exec(body);
+    if (refresh) { url = new URL(refresh[1].trim(), url); continue; }
     return { url: url.href, status: res.status };
   }
   throw new Error('too many redirects');
@@ -124,8 +131,9 @@ function fire(win, name, ...args) { // BrowserWindow/WebContents events that .NE
 }
 
 // Load a URL into a window: GET it, then (after LOAD_DELAY_MS, the "render" time, so the .NET side has
-// registered its listeners for a new window) commit the final URL and fire did-finish-load, and
-// ready-to-show the first time. A newer load in the same window supersedes an unfinished one.
+// registered its listeners for a new window) commit the final URL and fire ready-to-show and
+// did-finish-load. A failed GET fires neither. A newer load in the same window supersedes an
+// unfinished one.
 async function load(win, url) {
   const seq = ++win.loadSeq;
   let result, error;
@@ -143,19 +151,20 @@ async function load(win, url) {
   }
   win.url = result.url;
   record('loaded', { window: win.id, url: result.url, status: result.status });
-  fire(win, 'webContents-didFinishLoad');
-  if (!win.readyFired) {
-    win.readyFired = true;
-    if (win.listeners.has('ready-to-show')) fire(win, 'ready-to-show');
-    else win.readyPending = true; // ElectronNET.Host replays it when a listener registers later
-  }
+  // Electron 13 emits ready-to-show at each page's first non-empty layout, shown or not; with no
+  // listener yet, ElectronNET.Host toggles the window in a list and replays it when one registers.
+  if (win.listeners.has('ready-to-show')) fire(win, 'ready-to-show');
+  else win.readyPending = !win.readyPending;
+  // A load that finished before the launcher registered did-finish-load for a new window is
+  // delivered when it registers, as if the page had taken that long (the real host would drop it).
+  if (win.listeners.has('webContents-didFinishLoad')) fire(win, 'webContents-didFinishLoad');
+  else win.finishPending = true;
   return result;
 }
 
 function createWindow(options, loadUrl) {
   const win = { id: nextWindowId++, url: '', shown: options.show !== false, closed: false, parent: null,
-    title: options.title || '', width: options.width, height: options.height, listeners: new Set(),
-    readyFired: false, readyPending: false, loadSeq: 0 };
+    title: options.title || '', listeners: new Set(), readyPending: false, finishPending: false, loadSeq: 0 };
   windows.set(win.id, win);
   record('window-created', { window: win.id, url: loadUrl, shown: win.shown, options });
   if (loadUrl) load(win, loadUrl);
@@ -226,7 +235,7 @@ function exit(code) {
 }
 
 // ---- tray
-let tray = null; // { image, items, listeners }
+let tray = null; // { image, items }
 const trayListeners = Object.create(null);
 function flattenMenu(items) {
   return (items || []).flatMap(i => [i, ...flattenMenu(i.submenu)]);
@@ -239,7 +248,6 @@ function addIpc(kind) {
 }
 
 let openDialogAnswers = [];
-const webContentsSession = name => 'webContents-session-' + name;
 
 // ---- socket event handlers: name -> (...args)
 const handlers = {
@@ -273,31 +281,31 @@ const handlers = {
   },
   'webContents-session-clearCache': (id, guid) => {
     record('clear-cache', { window: Number(id) });
-    emit(webContentsSession('clearCache-completed') + guid);
+    emit('webContents-session-clearCache-completed' + guid);
   },
   'webContents-session-clearStorageData': (id, guid) => {
     record('clear-storage', { window: Number(id) });
     jar = [];
-    emit(webContentsSession('clearStorageData-completed') + guid);
+    emit('webContents-session-clearStorageData-completed' + guid);
   },
   'webContents-session-cookies-get': (id, filter, guid) => {
     const f = filter || {};
     const list = (f.url ? cookiesFor(new URL(f.url)) : jar).filter(c => (!f.name || c.name === f.name) &&
       (!f.domain || domainMatch(f.domain.replace(/^\./, ''), c)));
-    emit(webContentsSession('cookies-get-completed') + guid, list.map(electronCookie));
+    emit('webContents-session-cookies-get-completed' + guid, list.map(electronCookie));
   },
   'webContents-session-cookies-set': (id, d, guid) => {
     const attrs = [d.domain && 'Domain=' + d.domain, 'Path=' + (d.path || '/'), d.secure && 'Secure',
       d.expirationDate && 'Max-Age=' + Math.round(d.expirationDate - Date.now() / 1000)];
     storeCookies(new URL(d.url), [[d.name + '=' + (d.value || ''), ...attrs.filter(Boolean)].join('; ')]);
-    emit(webContentsSession('cookies-set-completed') + guid);
+    emit('webContents-session-cookies-set-completed' + guid);
   },
   'webContents-session-cookies-remove': (id, url, name, guid) => {
     const u = new URL(url);
     jar = jar.filter(c => !(c.name === name && domainMatch(u.hostname, c)));
-    emit(webContentsSession('cookies-remove-completed') + guid);
+    emit('webContents-session-cookies-remove-completed' + guid);
   },
-  'webContents-session-cookies-flushStore': (id, guid) => emit(webContentsSession('cookies-flushStore-completed') + guid),
+  'webContents-session-cookies-flushStore': (id, guid) => emit('webContents-session-cookies-flushStore-completed' + guid),
   // IpcMain
   registerIpcMainChannel: addIpc('on'),
   registerOnceIpcMainChannel: addIpc('once'),
@@ -307,7 +315,7 @@ const handlers = {
   // App / CommandLine
   appQuit: () => quit('quit'),
   appExit: (code = 0) => { record('quit', { how: 'exit', code }); quitting = true; exit(code); },
-  'quit-app-window-all-closed-event': quit => { quitOnAllClosed = quit; },
+  'quit-app-window-all-closed-event': value => { quitOnAllClosed = value; },
   appCommandLineHasSwitch: name => emit('appCommandLineHasSwitchCompleted', String(name).toLowerCase() in switches),
   appCommandLineGetSwitchValue: name => emit('appCommandLineGetSwitchValueCompleted', switches[String(name).toLowerCase()] || ''),
   appCommandLineAppendSwitch: (name, value) => { switches[String(name).toLowerCase()] = value || ''; },
@@ -347,6 +355,7 @@ const handlers = {
 // Events without a handler above: registrations of listeners by pattern, ElectronHostHook calls,
 // and the rest (recorded under their own name; those ElectronNET awaits get a harmless answer).
 function other(name, args) {
+  const last = args[args.length - 1];
   let m;
   if ((m = /^register-browserWindow-(.+)$/.exec(name))) {
     const win = windowOf(args[0]);
@@ -354,19 +363,22 @@ function other(name, args) {
     win.listeners.add(m[1]);
     if (m[1] === 'ready-to-show' && win.readyPending) { win.readyPending = false; fire(win, 'ready-to-show'); }
   } else if ((m = /^register-webContents-(.+)$/.exec(name))) {
-    if (windowOf(args[0])) windowOf(args[0]).listeners.add('webContents-' + m[1]);
+    const win = windowOf(args[0]);
+    if (!win) return;
+    win.listeners.add('webContents-' + m[1]);
+    if (m[1] === 'didFinishLoad' && win.finishPending) { win.finishPending = false; fire(win, 'webContents-didFinishLoad'); }
   } else if ((m = /^register-app-(.+)-event$/.exec(name))) {
     (appListeners[m[1]] = appListeners[m[1]] || []).push(args[0]);
   } else if ((m = /^register-tray-(.+)$/.exec(name))) {
     trayListeners[m[1]] = args[0];
-  } else if (args.length === 2 && Array.isArray(args[0]) && GUID.test(String(args[1]))) {
-    // HostHook.Call / CallAsync(name, ...arguments): emitted as (arguments[], guid)
-    record('host-hook', { name, args: args[0] });
+  } else if (GUID.test(String(last)) && !/^(webContents-|show[A-Z])/.test(name)) {
+    // HostHook.Call / CallAsync(name, ...arguments): emitted as (...arguments, guid), as the API's
+    // Newtonsoft JArray flattens the arguments array into the packet
+    record('host-hook', { name, args: args.slice(0, -1) });
     if (name === 'all_clear_cookie') jar = [];
-    emit(name + 'Complete' + args[1], true);
+    emit(name + 'Complete' + last, true);
   } else {
     record(name, { args });
-    const last = args[args.length - 1];
     if ((m = /^browserWindow(Is|Has|Get)(.+)$/.exec(name))) {
       emit('browserWindow-' + m[1].toLowerCase() + m[2] + '-completed', m[1] === 'Get' ? null : false);
     } else if (name.startsWith('webContents-session-') && GUID.test(String(last))) {
