@@ -5,6 +5,6 @@ namespace Ocean.Launcher.Models
         /// <summary>
         /// Ask before hiding the app in the tray.
         /// </summary>
-        public bool app_quit_dialog_display { get; set; }
+        public bool app_quit_dialog_display { get; set; } = true;
     }
 }

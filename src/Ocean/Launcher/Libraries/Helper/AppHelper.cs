@@ -887,7 +887,7 @@ namespace Ocean.Launcher.Libraries.Helper
                 using (Process proc = new Process())
                 {
                     proc.StartInfo.FileName = path;
-                    proc.StartInfo.Verb = "RunAs";
+                    proc.StartInfo.Verb = OperatingSystem.IsWindows() ? "RunAs" : "";
                     proc.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(path);
                     proc.StartInfo.UseShellExecute = true;
                     proc.StartInfo.Arguments = argumnets;
