@@ -99,7 +99,7 @@ function electronCookie(c) {
 }
 
 // GET url with the jar, following redirects and meta refresh; returns { url, status } of the last response.
-async function httpGet(startUrl) {
+async function httpGet(startUrl, onRefresh) {
   let url = new URL(startUrl);
   for (let hops = 0; hops < 20; hops++) {
     if (url.protocol !== 'http:' && url.protocol !== 'https:') throw new Error('unsupported URL scheme: ' + url.href);
@@ -113,7 +113,7 @@ async function httpGet(startUrl) {
     if (res.status >= 300 && res.status < 400 && location) { url = new URL(location, url); continue; }
     // A page's <meta http-equiv="refresh" content="0; url=..."> is followed like a redirect.
     const refresh = /<meta[^>]+http-equiv=["']?refresh["']?[^>]*content=["']?\s*\d+\s*;\s*url=([^"'>]+)/i.exec(body);
-    if (refresh) { url = new URL(refresh[1].trim(), url); continue; }
+    if (refresh) { onRefresh(url.href, res.status); url = new URL(refresh[1].trim(), url); continue; }
     return { url: url.href, status: res.status };
   }
   throw new Error('too many redirects');
@@ -138,7 +138,8 @@ async function load(win, url) {
   const seq = ++win.loadSeq;
   let result, error;
   try {
-    result = url === 'about:blank' ? { url, status: 200 } : await httpGet(new URL(url, win.url || undefined).href);
+    result = url === 'about:blank' ? { url, status: 200 } : await httpGet(new URL(url, win.url || undefined).href,
+      (page, status) => record('loaded', { window: win.id, url: page, status }));
   } catch (e) {
     error = String(e.cause ? e.cause.message || e.cause : e.message);
   }
