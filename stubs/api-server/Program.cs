@@ -530,6 +530,8 @@ class Stub
     public List<object> stack_traces { get; set; } = new List<object>();
     public List<object> hub_messages { get; set; } = new List<object>();
     public List<object> hub_pushes { get; set; } = new List<object>();
+    /// <summary>Clients connected to the hub now</summary>
+    public int hub_clients { get; set; }
     public MaintenanceInfo api_maintenance { get; set; }
 
     public Stub(Data data)
@@ -566,6 +568,24 @@ class GeneralHub : Hub
     public GeneralHub(Stub stub)
     {
         _stub = stub;
+    }
+
+    public override Task OnConnectedAsync()
+    {
+        lock (_stub)
+        {
+            _stub.hub_clients++;
+        }
+        return base.OnConnectedAsync();
+    }
+
+    public override Task OnDisconnectedAsync(Exception exception)
+    {
+        lock (_stub)
+        {
+            _stub.hub_clients--;
+        }
+        return base.OnDisconnectedAsync(exception);
     }
 
     public Task SendLoginState(string accId, string value) => Relay(nameof(SendLoginState), accId, value);
