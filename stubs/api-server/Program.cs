@@ -266,6 +266,7 @@ Api<GetAccountRequestModel>("/api/account/info", (r, ctx) =>
         achievementInfo = new AchievementInfo { coin = s.coin },
         ocean_mailauth = stub.Data(r.acc_id).mail_address != null,
         account_mailauth = s.mailauth,
+        required_chat_terms_agree = stub.Data(r.acc_id).required_chat_terms_agree,
     };
 });
 Api<UpdateAccountRequestModel>("/api/account/update", (r, ctx) =>
@@ -455,6 +456,8 @@ class DataAccount : AccountInfo
     public bool send_mail_failed { get; set; }
     public string penalty_date { get; set; }
     public bool suspended_indefinitely { get; set; }
+    /// <summary>The chat terms are not agreed yet (agreed on the account's web page).</summary>
+    public bool required_chat_terms_agree { get; set; }
 }
 
 class DataContent
