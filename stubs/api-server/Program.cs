@@ -1,7 +1,8 @@
 // Stand-in for the platform's server, used to run and test the launcher: the HTTP API (POST, JSON),
 // its sign-in / content sign-in / sign-out pages, the launcher download and the SignalR hub
 // (/hub/general). Answers are computed from data.json and the state kept in memory; GET /stub/state
-// shows that state, POST /stub/... switches maintenance and expires two-step codes.
+// shows that state, POST /stub/... switches maintenance, expires two-step codes, makes an API's next
+// answer an error and changes the served launcher version.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,10 @@ void Api<T>(string path, Func<T, HttpContext, object> handler)
         {
             lock (stub)
             {
+                if (stub.next_errors.Remove(path, out var error))
+                {
+                    return Json(ctx, new { error_code = (string)error["error_code"] }, (int?)error["status"] ?? 400);
+                }
                 return Json(ctx, handler(req, ctx) ?? new { });
             }
         }
@@ -382,7 +387,7 @@ Api<JObject>("/api/error/stacktrace", (r, ctx) =>
     return null;
 });
 app.MapGet("/api/app/version", (HttpContext ctx) =>
-    Json(ctx, new AppVersionInfo { version = data.launcher.version, sha256 = downloadSha256, url = Base(ctx) + "/download/launcher" }));
+    Json(ctx, new AppVersionInfo { version = stub.app_version?.version ?? data.launcher.version, sha256 = stub.app_version?.sha256 ?? downloadSha256, url = Base(ctx) + "/download/launcher" }));
 app.MapGet("/download/launcher", () => Results.Bytes(download, "application/octet-stream"));
 
 // ---- hub and control URLs (tests)
@@ -411,6 +416,22 @@ app.MapPost("/stub/api-maintenance", async (HttpContext ctx) =>
     {
         stub.api_maintenance = (bool?)r["on"] == true ? new MaintenanceInfo { Title = (string)r["title"], Message = (string)r["message"] } : null;
     }
+    return Results.Ok();
+});
+// The next answer of an API is an error: {"api": "/api/...", "error_code": name, "status": 400}
+app.MapPost("/stub/error", async (HttpContext ctx) =>
+{
+    var r = await Body<JObject>(ctx);
+    lock (stub)
+    {
+        stub.next_errors[(string)r["api"]] = r;
+    }
+    return Results.Ok();
+});
+// Served launcher version and SHA-256 instead of data.json's and the download's: {"version", "sha256"}
+app.MapPost("/stub/app-version", async (HttpContext ctx) =>
+{
+    stub.app_version = await Body<AppVersionInfo>(ctx);
     return Results.Ok();
 });
 app.MapPost("/stub/authcode-expire", async (HttpContext ctx) =>
@@ -534,6 +555,8 @@ class Stub
     public List<object> hub_messages { get; set; } = new List<object>();
     public List<object> hub_pushes { get; set; } = new List<object>();
     public MaintenanceInfo api_maintenance { get; set; }
+    public Dictionary<string, JObject> next_errors { get; set; } = new Dictionary<string, JObject>();
+    public AppVersionInfo app_version { get; set; }
 
     public Stub(Data data)
     {

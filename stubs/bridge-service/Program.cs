@@ -406,6 +406,11 @@ namespace BridgeService
                 var dir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/Launcher"));
                 var starter = Path.Combine(dir, AppDefine.StarterAppName);
                 starter = Env("LAUNCHER_STARTER", File.Exists(starter) ? starter : dir + "\\" + AppDefine.StarterAppName);
+                if (File.Exists(starter))
+                {
+                    // ダウンロードしたままでは実行できない(Windows の exe と同じく実行できるようにする)
+                    File.SetUnixFileMode(starter, File.GetUnixFileMode(starter) | UnixFileMode.UserExecute);
+                }
                 Push(BsAction.SelfLauncherUpdate, new SendAppStartRequest { exePath = starter, arguments = string.Join(",", model.contents ?? new List<string>()) });
             }
             else if (model.isForceUpdate)

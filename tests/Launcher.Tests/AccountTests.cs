@@ -21,9 +21,12 @@ namespace Launcher.Tests
 
         private static async Task<string> UrlOf(LauncherApp app, int window) => LauncherApp.Url((await app.Windows()).First(w => (int)w["id"] == window));
 
-        // Waits until the n-th dialog since the start has loaded
-        internal static Task Dialogs(LauncherApp app, int n) => LauncherApp.Until(async () =>
-            (await app.Events()).Count(e => (string)e["type"] == "loaded" && LauncherApp.Url(e).Contains("/Dialog/Index")) >= n, n + " dialogs");
+        // The text of the n-th dialog since the start, once it has loaded
+        internal static async Task<string> Dialog(LauncherApp app, int n)
+        {
+            await LauncherApp.Until(async () => (await app.Events()).Count(e => (string)e["type"] == "loaded" && LauncherApp.Url(e).Contains("/Dialog/Index")) >= n, n + " dialogs");
+            return await app.DialogText();
+        }
 
         private static string Send(object item) => JsonSerializer.Serialize(item);
 
@@ -126,15 +129,14 @@ namespace Launcher.Tests
             await app.WaitEvent(e => (string)e["type"] == "focused" && (int)e["window"] == social, "social focused");
 
             await app.Post(app.ApiUrl + "/stub/maintenance", new { type = "Social", on = true });
-            await Dialogs(app, 1);
-            Assert.Contains("The social features are under maintenance.", await app.DialogText());
+            Assert.Contains("The social features are under maintenance.", await Dialog(app, 1));
             Assert.False(await app.IsOpen("/Social/Index"));
             await app.Answer("Yes");
             await app.Ipc(main, "send_social", "pc01");
-            await Dialogs(app, 2);
+            await Dialog(app, 2);
             await app.Answer("Yes");
             await app.Ipc(main, "show_social_window", "");
-            await Dialogs(app, 3);
+            await Dialog(app, 3);
             Assert.False(await app.IsOpen("/Social/Index"));
 
             await app.Ipc(main, "show_relese_note", "");
