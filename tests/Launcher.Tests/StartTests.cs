@@ -14,7 +14,7 @@ namespace Launcher.Tests
             Assert.Contains("/Init/Index", LauncherApp.Url(first));
             await app.Window("/signin");
             await LauncherApp.Until(() => Task.FromResult(app.Logged().Contains("[service_start] success=True")), "service start log");
-            Assert.True((int)(await app.BridgeState())["listeners"] > 0);
+            await LauncherApp.Until(async () => (int)(await app.BridgeState())["listeners"] > 0, "the launcher listening on the bridge");
         }
     }
 }
