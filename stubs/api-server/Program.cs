@@ -408,7 +408,15 @@ app.MapPost("/stub/api-maintenance", async (HttpContext ctx) =>
     var r = await Body<JObject>(ctx);
     lock (stub)
     {
-        stub.api_maintenance = (bool?)r["on"] == true ? new MaintenanceInfo { Title = (string)r["title"], Message = (string)r["message"] } : null;
+        if (r["cuid"] != null)
+        {
+            // そのコンテンツだけ: content login/url と generate_ocean_authcode が is_maintenance を返す
+            stub.Content((string)r["cuid"]).maintenance = (bool?)r["on"] == true;
+        }
+        else
+        {
+            stub.api_maintenance = (bool?)r["on"] == true ? new MaintenanceInfo { Title = (string)r["title"], Message = (string)r["message"] } : null;
+        }
     }
     return Results.Ok();
 });
