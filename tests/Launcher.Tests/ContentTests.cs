@@ -49,6 +49,9 @@ namespace Launcher.Tests
             var dir = Path.Combine(app.Dir, "games");
             await app.Ipc(main, "open_install_window", "pc01");
             var win = await app.Window("/Install/Index?cuid=pc01");
+            var page = WebUtility.HtmlDecode(await app.Http.GetStringAsync((string)(await app.Windows()).First(x => (int)x["id"] == win)["url"]));
+            Assert.Contains("<h3>Sky Harbor</h3>", page);
+            Assert.Contains(Path.Combine(app.Dir, "OceanGames"), page);
             var reply = Arg(await Reply(app, "select-directory-reply", () => app.Ipc(win, "get_display_volume", "pc01")));
             Assert.Null((string)reply["directory"]);
             Assert.False(string.IsNullOrEmpty((string)reply["drive_volume"]));
