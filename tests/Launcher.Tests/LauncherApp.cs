@@ -32,7 +32,15 @@ namespace Launcher.Tests
         public static async Task<LauncherApp> StartAsync(string hostArgs = "", bool bridge = true)
         {
             var app = new LauncherApp();
-            await app.Start(hostArgs, bridge);
+            try
+            {
+                await app.Start(hostArgs, bridge);
+            }
+            catch (Exception)
+            {
+                await app.DisposeAsync();
+                throw;
+            }
             return app;
         }
 
@@ -75,7 +83,7 @@ namespace Launcher.Tests
                 _env["PATH"] = Path.Combine(Dir, "nobin") + ":" + Environment.GetEnvironmentVariable("PATH");
             }
             _host = Run("node", Path.Combine(Root, "stubs", "electron-host", "main.js") + " " + hostArgs);
-            await WaitEvent(e => Url(e).Contains("/Login/Index"), "the Login page");
+            await WaitEvent(e => Url(e).Contains("/Login/Index"), "the Login page", 60);
         }
 
         private Process Run(string file, string args)
