@@ -246,6 +246,13 @@ namespace Launcher.Tests
             var sc = Run("bash", Path.Combine(Root, "stubs", "bin", "sc") + " stop BridgeService");
             sc.WaitForExit(5000);
             Http.Dispose();
+            try
+            {
+                Directory.Delete(Dir, true);
+            }
+            catch (Exception)
+            {
+            }
             await Task.CompletedTask;
         }
 
