@@ -37,11 +37,11 @@ namespace Launcher.Tests
                 await app.Ipc(terms, "bs_change_setting", "{\"target_name\":\"terms_agree\",\"cuid\":\"pc02\",\"target_value\":\"true\"}");
                 await app.WaitIpc("setting_change_result", e => Arg(e).Contains("terms_agree"));
                 Assert.Equal(1, await Loads(app, "/ReleaseNotes/Index"));
-                settings = Path.Combine(app.Dir, "config", "Ocean", "Launcher", "1001.json");
+                settings = File.ReadAllText(Path.Combine(app.Dir, "config", "Ocean", "Launcher", "1001.json"));
             }
 
             await using var app2 = await LauncherApp.StartAsync();
-            File.Copy(settings, Path.Combine(app2.Dir, "config", "Ocean", "Launcher", "1001.json"));
+            File.WriteAllText(Path.Combine(app2.Dir, "config", "Ocean", "Launcher", "1001.json"), settings);
             var main2 = await app2.SignInHome("1001");
             await app2.Ipc(main2, "load_anime_completed");
             await app2.Ipc(main2, "content_login_instruction", "pc02");
