@@ -67,8 +67,6 @@ namespace Launcher
                 // BridgeServiceからの通知
                 services.GetRequiredService<BridgeServiceCommunicator>().Connect(appHelper.BridgeServiceAction, appHelper.BridgeServiceDisconnected, appHelper.SendUpdateLauncher);
 
-                // ウィンドウを全て閉じてもタスクトレイに残る
-                Electron.WindowManager.IsQuitOnWindowAllClosed = false;
                 appHelper.SetIsStartupTray(await Electron.App.CommandLine.HasSwitchAsync(ClientStartArgument.StartupTray));
                 appHelper.SetStartupTray(() =>
                 {
