@@ -104,12 +104,15 @@ namespace Launcher.Tests
         {
             await using var app = await LauncherApp.StartAsync();
             await app.Close(await app.SignInHome("1001"));
-            Assert.Contains("The launcher keeps running in the task tray.", await Dialog(app, 1));
+            var text = await Dialog(app, 1);
+            Assert.Contains("The launcher keeps running in the task tray.", text);
+            Assert.Contains("Don't ask again", text);
+            // ticked: the dialog page turns its setting off, then OK
+            await app.Ipc(await app.Window("/Dialog/Index"), "bs_change_setting", JsonSerializer.Serialize(new { target_name = "app_quit_dialog_display", target_value = "false" }));
+            await app.WaitIpc("setting_change_result");
             await app.Answer("Yes");
             await app.Tray("Show");
             var main = await app.Window("/Home/Index");
-            await app.Ipc(main, "bs_change_setting", JsonSerializer.Serialize(new { target_name = "app_quit_dialog_display", target_value = "false" }));
-            await app.WaitIpc("setting_change_result");
             await app.Ipc(main, "show_shop", "");
             await app.Window("/Shop/Index");
             // no question now: the other windows close with it
