@@ -109,7 +109,8 @@ namespace Launcher.Tests
             Assert.Contains("Don't ask again", text);
             // ticked: the dialog page turns its setting off, then OK
             await app.Ipc(await app.Window("/Dialog/Index"), "bs_change_setting", JsonSerializer.Serialize(new { target_name = "app_quit_dialog_display", target_value = "false" }));
-            await app.WaitIpc("setting_change_result");
+            var settings = Path.Combine(app.Dir, "config", "Ocean", "Launcher", "1001.json");
+            await LauncherApp.Until(() => Task.FromResult(File.ReadAllText(settings).Contains("\"app_quit_dialog_display\": false")), "the setting saved");
             await app.Answer("Yes");
             await app.Tray("Show");
             var main = await app.Window("/Home/Index");
