@@ -387,7 +387,7 @@ Api<JObject>("/api/error/stacktrace", (r, ctx) =>
     return null;
 });
 app.MapGet("/api/app/version", (HttpContext ctx) =>
-    Json(ctx, new AppVersionInfo { version = stub.app_version?.version ?? data.launcher.version, sha256 = stub.app_version?.sha256 ?? downloadSha256, url = Base(ctx) + "/download/launcher" }));
+    Json(ctx, new AppVersionInfo { version = stub.app_version?.version ?? data.launcher.version, sha256 = stub.app_version?.sha256 ?? downloadSha256, url = stub.app_version?.url ?? Base(ctx) + "/download/launcher" }));
 app.MapGet("/download/launcher", () => Results.Bytes(download, "application/octet-stream"));
 
 // ---- hub and control URLs (tests)
@@ -436,7 +436,7 @@ app.MapPost("/stub/error", async (HttpContext ctx) =>
     }
     return Results.Ok();
 });
-// Served launcher version and SHA-256 instead of data.json's and the download's: {"version", "sha256"}
+// Served launcher version, SHA-256 and download URL instead of data.json's and the download's: {"version", "sha256", "url"}
 app.MapPost("/stub/app-version", async (HttpContext ctx) =>
 {
     stub.app_version = await Body<AppVersionInfo>(ctx);

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Linq;
@@ -84,6 +87,28 @@ namespace Launcher.Tests
             Assert.False(File.Exists(Starter));
             await app.Answer("Yes");
             await Quit(app);
+        }
+
+        [Fact]
+        public async Task SelfUpdateLargerThanTheFreeSpaceStopsTheDownload()
+        {
+            await using var app = await LauncherApp.StartAsync();
+            // a download larger than any drive: its first bytes come at once, the rest never
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            _ = Task.Run(async () =>
+            {
+                using var client = await server.AcceptTcpClientAsync();
+                await client.GetStream().ReadAsync(new byte[4096]);
+                await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000000000000000000\r\n\r\n#!/bin/sh\n"));
+                await Task.Delay(30000);
+            });
+            await Update(app, new { url = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/launcher" });
+            Assert.Contains("There is not enough free disk space.", await Dialog(app, 1));
+            await app.Answer("Yes");
+            await Quit(app);
+            Assert.DoesNotContain("download-progress", app.Logged());
+            server.Stop();
         }
 
         [Fact]

@@ -225,6 +225,7 @@ namespace Launcher.Controllers
                     {
                         errorMsg = _localizer.GetString(_login_default_error_key);
                         await ShowLoginError(errorMsg, true);
+                        return;
                     }
                 }
             }

@@ -69,6 +69,8 @@ namespace Launcher.Controllers
 
                 foreach (Process exe in Process.GetProcesses())
                 {
+                    // Each process object holds a handle; it is released at the end of its turn.
+                    using var process = exe;
                     string   launcherPath;
 
                     try

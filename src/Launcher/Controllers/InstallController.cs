@@ -33,6 +33,10 @@ namespace Launcher.Controllers
         {
             _logger = logger;
         }
+
+        // The content of the window that Index last served; the volume event asks its size.
+        private string _cuid;
+
         /// <summary>
         /// Registers the UI event handlers, then builds the view model. The content info for cuid
         /// is read without a null check, so an unknown cuid fails here rather than showing the
@@ -41,6 +45,7 @@ namespace Launcher.Controllers
         public IActionResult Index(string cuid)
         {
             ElectronEventBind();
+            _cuid = cuid;
 
             var c_info = _userSettingDataHelper.GetContentInfo(cuid);
 
@@ -211,13 +216,14 @@ namespace Launcher.Controllers
         }
 
         /// <summary>
-        /// Queries the content size through the pipe, then refreshes the display. The refresh runs
-        /// even if the query failed, because BsGetContentSize handles its own exceptions.
+        /// Queries the window's content size through the pipe, then refreshes the display with the
+        /// folder. The refresh runs even if the query failed, because BsGetContentSize handles its
+        /// own exceptions.
         /// </summary>
-        private async Task UpdateDisplayVolume(string cuid)
+        private async Task UpdateDisplayVolume(string directory)
         {
-            await BsGetContentSize(cuid);
-            SendUpdateDisplay();
+            await BsGetContentSize(_cuid);
+            SendUpdateDisplay(directory);
             return;
         }
 

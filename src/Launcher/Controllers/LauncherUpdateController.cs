@@ -248,7 +248,7 @@ namespace Launcher.Controllers
                 // FileMode.Create below overwrites any earlier download with the same name.
                 var filename = tempPath + "\\" + AppDefine.StarterAppName;
                 _logger.LogDebug("[UpdateDownloadAsync] filename=" + filename);
-                HttpClient httpClient = new HttpClient();
+                using (HttpClient httpClient = new HttpClient())
                 {
                     using (var request = new HttpRequestMessage(HttpMethod.Get, new Uri(url)))
                     {
@@ -293,6 +293,8 @@ namespace Launcher.Controllers
                                                     if (dinfo.AvailableFreeSpace < totalBytes)
                                                     {
                                                         await ShowErrorDialog(_localizer.GetString("e_free_space_error"));
+                                                        // The download stops here; ret stays empty.
+                                                        throw new IOException(_localizer.GetString("e_free_space_error"));
                                                     }
 
 
@@ -316,6 +318,7 @@ namespace Launcher.Controllers
                                                             }catch(IOException e) {
                                                                 //このexceptionが起きた場合起動できないので切断させる
                                                                 await ShowErrorDialog(_localizer.GetString("e_file_save_error"),e);
+                                                                throw;
                                                             }
                                                             //受信量の監視はContent-Lengthに依存
                                                             totalBytesRead += bytesRead;
