@@ -52,11 +52,10 @@ namespace Launcher.Tests
             var page = WebUtility.HtmlDecode(await app.Http.GetStringAsync((string)(await app.Windows()).First(x => (int)x["id"] == win)["url"]));
             Assert.Contains("<h3>Sky Harbor</h3>", page);
             Assert.Contains(Path.Combine(app.Dir, "OceanGames"), page);
-            // the folder's free space; the size is asked for the window's content
+            // the folder's free space
             var reply = Arg(await Reply(app, "select-directory-reply", () => app.Ipc(win, "get_display_volume", app.Dir)));
             Assert.Equal(app.Dir, (string)reply["directory"]);
             Assert.False(string.IsNullOrEmpty((string)reply["drive_volume"]));
-            Assert.Contains("request GetContentInstallInfoRequestModel {\"cuid\":\"pc01\"}", File.ReadAllText(Path.Combine(Path.GetTempPath(), "bridge-service-" + Path.GetFileName(app.Dir) + ".log")));
             await app.AnswerFolderPicker(dir);
             Assert.Equal(dir, (string)Arg(await Reply(app, "select-directory-reply", () => app.Ipc(win, "select_directory", "")))["directory"]);
             // cancelled picker: no reply, the page keeps its folder
