@@ -116,8 +116,7 @@ namespace Launcher.Controllers
                         {
                             try
                             {
-                                var cur_url = await cw.WebContents.GetUrl();
-                                var url = cur_url;
+                                var url = await cw.WebContents.GetUrl();
                                 url = url.Replace("https", "");
                                 url = url.Replace("http", "");
 

@@ -52,8 +52,7 @@ namespace Launcher.Controllers
                    {
                        // 指定コンテンツの中断されたインストール情報が来てるか確認
                        string cuid = (string)_;
-                       var res = await _pipe.SendLauncherAction<ContactInterruptRequestModel, ContactInterruptResponseModel>(new ContactInterruptRequestModel { cuid = cuid});
-                       contactInterruptResponse = (ContactInterruptResponseModel)res;
+                       contactInterruptResponse = await _pipe.SendLauncherAction<ContactInterruptRequestModel, ContactInterruptResponseModel>(new ContactInterruptRequestModel { cuid = cuid});
 
                        // When the background service reports an interrupted install for this cuid,
                        // the user chooses between resuming it and opening a fresh install window.
@@ -1155,7 +1154,7 @@ namespace Launcher.Controllers
                 _userSettingDataHelper.SetContentLoginCode(cuid, code);
 
                 // BSへログイン情報渡す
-                var res = await _pipe.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(new ContentLoginCcompletedRequestModel
+                await _pipe.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(new ContentLoginCcompletedRequestModel
                 {
                     cuid = cuid,
                     code = code,
@@ -1163,7 +1162,6 @@ namespace Launcher.Controllers
                 });
                 // Reaching this line means the send did not throw. The response content is not
                 // inspected.
-                var response = (LauncherActionResponseModel)res;
 
                 return true;
             }
@@ -1675,8 +1673,7 @@ namespace Launcher.Controllers
                         return;
                     }
 
-                    BrowserWindow independentWindow = await _windowControlHelper.CreateSocialWindow(param);
-                    socilaWindow = independentWindow;
+                    socilaWindow = await _windowControlHelper.CreateSocialWindow(param);
 
                     // 読み込み完了後にソーシャル一覧の更新を要求する
                     if (socilaWindow != null)
@@ -1745,8 +1742,7 @@ namespace Launcher.Controllers
                     }
                 };
 
-                var res = await _pipe.SendLauncherAction<UpdateSettingRequestModel, LauncherActionResponseModel>(model);
-                var response = (LauncherActionResponseModel)res;
+                await _pipe.SendLauncherAction<UpdateSettingRequestModel, LauncherActionResponseModel>(model);
 
                 // On success the result is sent before settings are fetched again, and the method
                 // returns. Only an exception falls through to the failure result at the end.

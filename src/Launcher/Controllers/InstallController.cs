@@ -201,7 +201,7 @@ namespace Launcher.Controllers
                     await _windowControlHelper.ShowDialog(new DialogDisplayInfo
                     {
                         title = _localizer.GetString("e_error_title"),
-                        message = string.Format(_localizer.GetString("e_error_code_Error")),
+                        message = _localizer.GetString("e_error_code_Error"),
                         type = DialogType.Alert,
                         level = DialogLevel.Error,
                         parent = WindowType.Install

@@ -391,7 +391,7 @@ namespace Launcher.Controllers
                 level = DialogLevel.Error,
                 type = DialogType.Alert,
                 parent = WindowType.Update,
-                title = (string)_localizer["e_error_title"],
+                title = _localizer["e_error_title"],
                 message = msg
             };
 

@@ -422,7 +422,7 @@ namespace Launcher.Controllers
                 // language. The true argument is passed to GetLanguage as shown.
                 if (!this._userSettingDataHelper.LoadSettingFileByAccId(accId))
                 {
-                    var language = ((IUserSettingFileHelper)this._userSettingDataHelper).GetLanguage(true).Value;
+                    var language = this._userSettingDataHelper.GetLanguage(true).Value;
                     this._userSettingDataHelper.CreateUserSettings(accId, new UserSettingModel() { Language = language });
                 }
                 this._userSettingDataHelper.SetLoginProggress(LauncherLoginProgress.LoadUserSettingData);

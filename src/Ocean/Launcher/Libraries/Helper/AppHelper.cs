@@ -673,10 +673,7 @@ namespace Ocean.Launcher.Libraries.Helper
             _windowControlHelper.RootWindowClose();
             SetAppStatus(AppStatus.TrayOnly);
 
-            ServerLogoutResponseModel serverLogoutResponseModel;
-
-            var res = await RequestGetLogoutUrl();
-            serverLogoutResponseModel = res;
+            var serverLogoutResponseModel = await RequestGetLogoutUrl();
             if (serverLogoutResponseModel != null)
             {
                 var urlObj = new Uri(serverLogoutResponseModel.access_url);
@@ -685,8 +682,7 @@ namespace Ocean.Launcher.Libraries.Helper
                 compUrl = compUrl.Replace("https", "");
                 compUrl = compUrl.Replace("http", "");
 
-                var logoutLoadResult = await _windowControlHelper.CreateLogoutWindow(serverLogoutResponseModel.access_url);
-                var logoutWindow = logoutLoadResult;
+                var logoutWindow = await _windowControlHelper.CreateLogoutWindow(serverLogoutResponseModel.access_url);
                 _logger.LogDebug("[LogoutWindow] compUrl => " + compUrl);
                 if (logoutWindow != null)
                 {
