@@ -310,7 +310,7 @@ namespace Launcher.Controllers
 
                 // The response content is not checked. Any send that does not throw counts as
                 // success.
-                var response = await _pipe.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(request);
+                await _pipe.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(request);
 
                 return true;
             }
@@ -412,7 +412,7 @@ namespace Launcher.Controllers
                 };
 
                 // send request
-                var res = await _protocolRequester.Request<Ocean.Commons.Models.Protocols.ContentLoginLogRequestModel, Ocean.Commons.Models.Protocols.ContentLoginLogResponseModel>(api_url, req);
+                await _protocolRequester.Request<Ocean.Commons.Models.Protocols.ContentLoginLogRequestModel, Ocean.Commons.Models.Protocols.ContentLoginLogResponseModel>(api_url, req);
 
                 _logger.LogDebug("[API] " + api_url + " success");
             }

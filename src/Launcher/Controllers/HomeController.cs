@@ -1113,7 +1113,7 @@ namespace Launcher.Controllers
             try
             {
                 // Contentログイン通知
-                var response = await _protocolRequester.Request<ContentLoginLogRequestModel, ContentLoginLogResponseModel>(api_url, new ContentLoginLogRequestModel
+                await _protocolRequester.Request<ContentLoginLogRequestModel, ContentLoginLogResponseModel>(api_url, new ContentLoginLogRequestModel
                 {
                     content_unique_id = cuid,
                     acc_id = _userSettingDataHelper.GetAccId()
@@ -1707,7 +1707,7 @@ namespace Launcher.Controllers
 
             try
             {
-                var res = await _pipe.SendLauncherAction<T, LauncherActionResponseModel>(model);
+                await _pipe.SendLauncherAction<T, LauncherActionResponseModel>(model);
             }
             catch (BsException be)
             {
@@ -2345,7 +2345,7 @@ namespace Launcher.Controllers
                     item
                 };
 
-                var response = await _protocolRequester.Request<UpdateAccountRequestModel, UpdateAccountResponseModel>(api_url, model);
+                await _protocolRequester.Request<UpdateAccountRequestModel, UpdateAccountResponseModel>(api_url, model);
 
 
                 //B：アップデートの中身によって通知先を変える
@@ -2387,7 +2387,7 @@ namespace Launcher.Controllers
                 {
                     // The profile is fetched again and awaited before the success result is sent,
                     // so stored account data already matches the server.
-                    var pf = await GetProfile();
+                    await GetProfile();
                 });
 
                 // Name and comment changes get a localized success message. Other fields report

@@ -290,7 +290,7 @@ namespace Launcher.Controllers
                 };
                 // The response is awaited but not read. Only the exceptions below affect the
                 // outcome.
-                LauncherActionResponseModel result = await _pipe.SendLauncherAction<GetContentInstallInfoRequestModel, LauncherActionResponseModel>(serverConnectRequestModel);
+                await _pipe.SendLauncherAction<GetContentInstallInfoRequestModel, LauncherActionResponseModel>(serverConnectRequestModel);
 
             }
             catch (BsException e)
@@ -320,7 +320,7 @@ namespace Launcher.Controllers
             {
                 // The install window closes only after the service accepts the request. On any
                 // exception it stays open.
-                LauncherActionResponseModel result = await _pipe.SendLauncherAction<ContentInstallRequestModel, LauncherActionResponseModel>(model);
+                await _pipe.SendLauncherAction<ContentInstallRequestModel, LauncherActionResponseModel>(model);
 
                 //インストールを開始したウィンドウを閉じる
                 await _windowControlHelper.CloseWindow(WindowType.Install);

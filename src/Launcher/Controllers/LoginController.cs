@@ -472,7 +472,7 @@ namespace Launcher.Controllers
                 this._userSettingDataHelper.SetLoginProggress(LauncherLoginProgress.Completed);
 
                 // メインウィンドウをアクティブにする
-                var newMainWindow = await this._windowControlHelper.CreateMainWindow();
+                await this._windowControlHelper.CreateMainWindow();
 
                 // ログインウィンドウをクローズ
                 await _windowControlHelper.CloseWindow(WindowType.Login);
@@ -530,7 +530,7 @@ namespace Launcher.Controllers
             try
             {
                 this._logger.LogDebug("[API] " + api_url + " start ----------------------------------------");
-                var res = await this._protocolRequester.Request<CheckAuthCodeRequestModel, CheckAuthCodeResponseModel>(api_url, new CheckAuthCodeRequestModel()
+                await this._protocolRequester.Request<CheckAuthCodeRequestModel, CheckAuthCodeResponseModel>(api_url, new CheckAuthCodeRequestModel()
                 {
                     acc_id = _userSettingDataHelper.GetPendingAuthenticationAccId(),
                     device_id = _userSettingDataHelper.GetDeviceId(),
@@ -605,7 +605,7 @@ namespace Launcher.Controllers
             try
             {
                 _logger.LogDebug("[API] " + api_url + " start ----------------------------------------");
-                var res = await this._protocolRequester.Request<SendMailAuthCodeRequestModel, SendMailAuthCodeResponseModel>(api_url, new SendMailAuthCodeRequestModel()
+                await this._protocolRequester.Request<SendMailAuthCodeRequestModel, SendMailAuthCodeResponseModel>(api_url, new SendMailAuthCodeRequestModel()
                 {
                     acc_id = _userSettingDataHelper.GetPendingAuthenticationAccId(),
                     device_id = _userSettingDataHelper.GetDeviceId()
@@ -767,7 +767,7 @@ namespace Launcher.Controllers
             this._logger.LogDebug("[API] " + api_url + " start ----------------------------------------");
             try
             {
-                LauncherLoginLogResponseModel response = await this._protocolRequester.Request<LauncherLoginLogRequestModel, LauncherLoginLogResponseModel>(api_url, model);
+                await this._protocolRequester.Request<LauncherLoginLogRequestModel, LauncherLoginLogResponseModel>(api_url, model);
             }
             catch (ApiException ex)
             {

@@ -380,7 +380,7 @@ namespace Ocean.Launcher.Libraries.Helper
                             target_key = windowsUserName,
                             target_value = clearDateStr
                         };
-                        var updateResult = await _bridgeService.SendLauncherAction<UpdateSettingRequestModel, LauncherActionResponseModel>(new UpdateSettingRequestModel
+                        await _bridgeService.SendLauncherAction<UpdateSettingRequestModel, LauncherActionResponseModel>(new UpdateSettingRequestModel
                         {
                             update_list = new List<UpdateSettingItem> { item }
                         });
@@ -722,7 +722,7 @@ namespace Ocean.Launcher.Libraries.Helper
                 {
                     command = LauncherAction.Logout;
                 }
-                var bsResult = _bridgeService
+                _bridgeService
                 .SendLauncherActionSync(new LauncherActionRequestModel
                 {
                     launcher_action = command,
@@ -991,7 +991,7 @@ namespace Ocean.Launcher.Libraries.Helper
         {
             try
             {
-                var bsResult = _bridgeService.SendLauncherActionSync(new LauncherActionBaseModel { launcher_action = LauncherAction.StopService });
+                _bridgeService.SendLauncherActionSync(new LauncherActionBaseModel { launcher_action = LauncherAction.StopService });
             }
             catch (BsException bs)
             {
@@ -1097,7 +1097,7 @@ namespace Ocean.Launcher.Libraries.Helper
                     return;
                 }
 
-                var result = await _bridgeService.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(new ContentLoginCcompletedRequestModel
+                await _bridgeService.SendLauncherAction<ContentLoginCcompletedRequestModel, LauncherActionResponseModel>(new ContentLoginCcompletedRequestModel
                 {
                     cuid = cuid,
                     code = code,
@@ -1173,7 +1173,7 @@ namespace Ocean.Launcher.Libraries.Helper
             {
                 _logger.LogDebug($"[BridgeService] send {typename} start ----------------------------------------");
 
-                var result = await _bridgeService.SendLauncherAction<ContentUninstallRequestModel, LauncherActionResponseModel>(new ContentUninstallRequestModel
+                await _bridgeService.SendLauncherAction<ContentUninstallRequestModel, LauncherActionResponseModel>(new ContentUninstallRequestModel
                 {
                     cuid = cuid,
                     isUninstallCommandCompleted = true,
