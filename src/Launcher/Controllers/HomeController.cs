@@ -42,7 +42,7 @@ namespace Launcher.Controllers
             // IPC （イベント別添付ファイル？）
             /////////////////////////////////////////////////////////////////////////////
             // インストール情報表示
-            OnUiEvent("open_install_window", async _ =>
+            OnUiEvent("open_install_window", async args =>
            {
                _logger.LogDebug("[BridgeService] send ContactInterruptRequest start ----------------------------------------");
                try
@@ -51,7 +51,7 @@ namespace Launcher.Controllers
                    try
                    {
                        // 指定コンテンツの中断されたインストール情報が来てるか確認
-                       string cuid = (string)_;
+                       string cuid = (string)args;
                        contactInterruptResponse = await _pipe.SendLauncherAction<ContactInterruptRequestModel, ContactInterruptResponseModel>(new ContactInterruptRequestModel { cuid = cuid});
 
                        // When the background service reports an interrupted install for this cuid,
@@ -129,11 +129,11 @@ namespace Launcher.Controllers
 
             /////////////////////////////////////////////////////////////////////////////
             // ログイン
-            OnUiEvent("content_login_instruction", async _=>{
+            OnUiEvent("content_login_instruction", async args =>{
                 try{
 
                     // 指定CUIDのログイン情報から取得
-                    string cuid = (string)_;
+                    string cuid = (string)args;
                     ContentInfo contentInfo = _userSettingDataHelper.GetContentInfo(cuid);
 
                     // ログイン情報チェック
@@ -198,12 +198,12 @@ namespace Launcher.Controllers
 
             // ブラウザゲームを開く
             // contentInfo.cuidを送ってる
-            OnUiEvent("browser_title_play", async _ =>
+            OnUiEvent("browser_title_play", async args =>
             {
                 try
                 {
                     // URL取得
-                    ContentInfo content = _userSettingDataHelper.GetContentInfo((string)_);
+                    ContentInfo content = _userSettingDataHelper.GetContentInfo((string)args);
                     if (content != null){
                         // The play log is started without waiting for it, so opening the browser
                         // does not depend on that request finishing.
@@ -219,7 +219,7 @@ namespace Launcher.Controllers
 
                     }else{
                         await _windowControlHelper.ShowDebugErrorDialog(
-                        $"コンテンツ情報取得失敗:{_}",WindowType.Main
+                        $"コンテンツ情報取得失敗:{args}",WindowType.Main
                         );
                     }
                 }
@@ -248,10 +248,10 @@ namespace Launcher.Controllers
 
 
             // タイトルページ-下の黒い部分の表示
-            OnUiEvent("get_content_options", async _ =>{
+            OnUiEvent("get_content_options", async args =>{
 
                 // cuid確認
-                string cuid = (string)_;
+                string cuid = (string)args;
                 InstallationInfo options = await GetContentOptions(cuid);
 
                 ContentOptionResult resultModel = new ContentOptionResult()
@@ -268,7 +268,7 @@ namespace Launcher.Controllers
 
 
             // コンテンツ状態取得
-            OnUiEvent("bs_get_content_state", _ =>
+            OnUiEvent("bs_get_content_state", args =>
             {
                 // State requests are skipped while polling is paused or access to the background
                 // service is stopped. In either case the screen keeps its last state.
@@ -276,16 +276,16 @@ namespace Launcher.Controllers
                     return;
 
 
-                BsGetContentState((string)_);
+                BsGetContentState((string)args);
             });
 
 
             //アップデート開始
-            OnUiEvent("bs_content_update", async _ => {
+            OnUiEvent("bs_content_update", async args => {
                 // アップデートダウンロードが始まったら一回こちらにも通知する
                 var res_send = new ContentStateResultModel()
                 {
-                    cuid = (string)_,
+                    cuid = (string)args,
                     content_state = ContentState.UpdateDownloading,
                     caption = _localizer.GetString("l_dl_wait"),
                     is_waiting = true
@@ -295,7 +295,7 @@ namespace Launcher.Controllers
 
                 var model = new ContentUpdateRequestModel
                 {
-                    cuid = (string)_
+                    cuid = (string)args
                 };
 
                 // アップデート後に自動起動はしない
@@ -304,12 +304,12 @@ namespace Launcher.Controllers
             });
 
             // コンテンツ起動
-            OnUiEvent("bs_content_play", async _ => {
+            OnUiEvent("bs_content_play", async args => {
 
-                _logger.LogInformation("bs_content_play " + (string)_);
+                _logger.LogInformation("bs_content_play " + (string)args);
                 // The argument is JSON carrying cuid and from_shortcut, not a bare cuid as in most
                 // other events.
-                ContentPlayItem item = JsonUtility.ToObj<ContentPlayItem>(_.ToString());
+                ContentPlayItem item = JsonUtility.ToObj<ContentPlayItem>(args.ToString());
 
                 await Task.Run(async () =>
                 {
@@ -689,12 +689,12 @@ namespace Launcher.Controllers
 
             // ブラウザサポートページを開く
             // contentInfo.cuidを送ってる
-            OnUiEvent("send_support_page", async _ =>
+            OnUiEvent("send_support_page", async args =>
             {
                 try
                 {
                     // URL取得
-                    ContentInfo content = _userSettingDataHelper.GetContentInfo((string)_);
+                    ContentInfo content = _userSettingDataHelper.GetContentInfo((string)args);
                     if (content == null || string.IsNullOrWhiteSpace(content.support_page_url))
                     {
                         return ;
@@ -709,12 +709,12 @@ namespace Launcher.Controllers
 
             #endregion
             // コンテンツ処理エラー
-            OnUiEvent("contents_operetion_error", async _ =>
+            OnUiEvent("contents_operetion_error", async args =>
             {
                 try
                 {
                     // JSON デシリアライズ
-                    ContentsOperationErrorRequestModel errorModel = JsonUtility.ToObj<ContentsOperationErrorRequestModel>((string)_);
+                    ContentsOperationErrorRequestModel errorModel = JsonUtility.ToObj<ContentsOperationErrorRequestModel>((string)args);
                     string content = "error";
 
 
@@ -1246,7 +1246,7 @@ namespace Launcher.Controllers
 
 
             // indexに必要な情報を設定してView呼び出し
-            HomeModel val = new HomeModel
+            HomeModel model = new HomeModel
             {
                 hostUrl = $"http://localhost:{BridgeSettings.WebPort}",
                 errorUrl = $"http://localhost:{BridgeSettings.WebPort}/Error/IframeError",
@@ -1338,7 +1338,7 @@ namespace Launcher.Controllers
 
                 }
 
-                return View(val);
+                return View(model);
             }catch (Exception exception)
             {
                 this._logger.LogError("[HomeIndex Error]" + exception.Message);
