@@ -2256,7 +2256,7 @@ namespace Launcher.Controllers
 
                 _userSettingDataHelper.SetAccountContentUniqueConfigList(response.unique_config);
 
-                _userSettingDataHelper.SetMainAuth(response.ocean_mailauth,response.account_mailauth);
+                _userSettingDataHelper.SetMailAuth(response.ocean_mailauth,response.account_mailauth);
 
                 // ランチャー画面用にDTO変換
                 GetProfileModel getProfileModel = new GetProfileModel();
@@ -2348,7 +2348,7 @@ namespace Launcher.Controllers
                 await _protocolRequester.Request<UpdateAccountRequestModel, UpdateAccountResponseModel>(api_url, model);
 
 
-                //B：アップデートの中身によって通知先を変える
+                //アップデートの中身によって通知先を変える
                 GeneralServerHubMethod? webSocketEvent = null;
                 string webSocketParam = string.Empty;
                 // Only profile fields and the community disclosure setting are broadcast over the

@@ -306,7 +306,7 @@ namespace Launcher.Controllers
                                                     do
                                                     {
                                                         // A timeout cancels this read with a
-                                                        // TaskCanceledException, which the catch at 596
+                                                        // TaskCanceledException, which the catch below
                                                         // reports.
                                                         bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, cancelCopyTo.Token);
                                                         if (bytesRead > 0)

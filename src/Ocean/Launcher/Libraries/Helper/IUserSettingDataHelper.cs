@@ -124,7 +124,7 @@ namespace Ocean.Launcher.Libraries.Helper
         void SetProgressMessageInfo(object progressMessage);
         void SetAccountContentUniqueConfigList(object uniqueConfig);
         object GetAccountContentUniqueConfigList();
-        void SetMainAuth(bool oceanMailAuth, bool accountMailAuth);
+        void SetMailAuth(bool oceanMailAuth, bool accountMailAuth);
         object GetAccountContentDispList(string accId, bool flag);
         object GetProgressMessageInfoDisp(string accId, bool flag);
         bool IsAccountMailAuth();

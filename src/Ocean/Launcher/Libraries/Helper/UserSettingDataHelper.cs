@@ -426,7 +426,7 @@ namespace Ocean.Launcher.Libraries.Helper
         public void SetAccountContentUniqueConfigList(object uniqueConfig) => _accountUniqueConfig = uniqueConfig;
         public object GetAccountContentUniqueConfigList() => _accountUniqueConfig;
 
-        public void SetMainAuth(bool oceanMailAuth, bool accountMailAuth)
+        public void SetMailAuth(bool oceanMailAuth, bool accountMailAuth)
         {
             _oceanMailAuth = oceanMailAuth;
             _accountMailAuth = accountMailAuth;
