@@ -518,7 +518,7 @@ namespace Launcher.Controllers
                    }, select =>
                    {
                         // ダイアログ結果
-                        bool isInstall = false;
+                        bool isUninstall = false;
                        if (select == DialogButtonSelect.Ok)
                        {
 
@@ -530,7 +530,7 @@ namespace Launcher.Controllers
 
                            BsRequest(model);
 
-                           isInstall = true;
+                           isUninstall = true;
 
                            // This notifies the main window right after the request is handed off,
                            // without waiting for the background service to reply.
@@ -538,8 +538,8 @@ namespace Launcher.Controllers
                        }
 
                        // The dialog result is reported whether the user confirms or cancels.
-                       // isInstall is true only when the uninstall request was sent.
-                       SendSettingResult("content_uninstall_start_dialog", "", (string)args, isInstall);
+                       // isUninstall is true only when the uninstall request was sent.
+                       SendSettingResult("content_uninstall_start_dialog", "", (string)args, isUninstall);
                    }, true);
 
                }

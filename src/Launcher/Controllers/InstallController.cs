@@ -284,13 +284,13 @@ namespace Launcher.Controllers
 
             try
             {
-                var serverConnectRequestModel = new GetContentInstallInfoRequestModel()
+                var requestModel = new GetContentInstallInfoRequestModel()
                 {
                     cuid = cuid
                 };
                 // The response is awaited but not read. Only the exceptions below affect the
                 // outcome.
-                await _pipe.SendLauncherAction<GetContentInstallInfoRequestModel, LauncherActionResponseModel>(serverConnectRequestModel);
+                await _pipe.SendLauncherAction<GetContentInstallInfoRequestModel, LauncherActionResponseModel>(requestModel);
 
             }
             catch (BsException e)

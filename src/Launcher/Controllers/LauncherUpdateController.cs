@@ -302,7 +302,7 @@ namespace Launcher.Controllers
                                                     int totalBytesRead = 0;
                                                     byte[] buffer = new byte[104857600];
 
-                                                    var mainwindow = _windowControlHelper.GetWindow(WindowType.Update);
+                                                    var updateWindow = _windowControlHelper.GetWindow(WindowType.Update);
                                                     do
                                                     {
                                                         // A timeout cancels this read with a
@@ -324,14 +324,14 @@ namespace Launcher.Controllers
                                                             totalBytesRead += bytesRead;
                                                             // Progress sends cumulative bytes and the header
                                                             // length. The total may be null.
-                                                            ElectronNET.API.Electron.IpcMain.Send(mainwindow, "download-progress", totalBytesRead, totalBytes);
+                                                            ElectronNET.API.Electron.IpcMain.Send(updateWindow, "download-progress", totalBytesRead, totalBytes);
                                                             readTimer.Stop();
                                                             // Stop then Start restarts the full 60 s idle
                                                             // window.
                                                             readTimer.Start();
                                                         }
                                                     } while (bytesRead > 0);
-                                                    ElectronNET.API.Electron.IpcMain.Send(mainwindow, "download-complete");
+                                                    ElectronNET.API.Electron.IpcMain.Send(updateWindow, "download-complete");
                                                 }
 
                                             }).GetAwaiter().GetResult();

@@ -80,29 +80,29 @@ namespace Launcher.Controllers
                 await _appHelper.CrearCache(model.cache_clear_date);
                 ViewBag.LoginIframeUrl = model.access_url;
                 string token = model.access_token;
-                BrowserWindow mainWindow = null;
+                BrowserWindow loginWindow = null;
                 // ElectronNET側でウィンドウが表示されるまでに時間がかかる環境があるので、繰り返しチェック
                 int count = 1;
                 // Retries up to 5 lookups of the login window, waiting 200 ms after each miss, so
                 // the wait before giving up is about 1 second. Exceptions from the lookup count as
                 // a miss.
-                while (mainWindow == null && count <= 5)
+                while (loginWindow == null && count <= 5)
                 {
                     try
                     {
                         _logger.LogDebug("[Login Strart] count => " + count);
-                        mainWindow = _windowControlHelper.GetWindow(WindowType.Login);
+                        loginWindow = _windowControlHelper.GetWindow(WindowType.Login);
                     }
                     catch (Exception)
                     {
                     }
-                    if (mainWindow == null)
+                    if (loginWindow == null)
                     {
                         await Task.Delay(200);
                         ++count;
                     }
                 }
-                if (mainWindow != null)
+                if (loginWindow != null)
                 {
                     // After a success, count holds the attempt that found the window (1 to 5).
                     // After five misses it ends at 6 and this branch is skipped.
@@ -191,8 +191,8 @@ namespace Launcher.Controllers
                     }
 
                     // 認証コードを確認する
-                    bool setDisabled = await CheckAuthCode(inputAuthCode);
-                    if (setDisabled)
+                    bool isSuccess = await CheckAuthCode(inputAuthCode);
+                    if (isSuccess)
                     {
                         await LauncherLogin();
                     }

@@ -391,9 +391,9 @@ namespace Ocean.Launcher.Libraries.Helper
                     }
 
                 }
-                catch (BsException ae)
+                catch (BsException be)
                 {
-                    await CommonCheckBsExceptionAsync(ae);
+                    await CommonCheckBsExceptionAsync(be);
                 }
                 catch (Exception e)
                 {
