@@ -24,7 +24,6 @@ namespace Launcher
             // ヘルパーは全て１インスタンス
             services.AddSingleton<UserSettingDataHelper>();
             services.AddSingleton<IUserSettingDataHelper>(s => s.GetRequiredService<UserSettingDataHelper>());
-            services.AddSingleton<IUserSettingFileHelper>(s => s.GetRequiredService<UserSettingDataHelper>());
             services.AddSingleton<ILoginUserDataHelper>(s => s.GetRequiredService<UserSettingDataHelper>());
             services.AddSingleton<WindowControlHelper>();
             services.AddSingleton<IWindowControlHelper>(s => s.GetRequiredService<WindowControlHelper>());
