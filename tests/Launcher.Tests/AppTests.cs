@@ -18,11 +18,11 @@ namespace Launcher.Tests
         // The self-update's download, named as LauncherUpdateController names it
         private static readonly string Starter = Path.Combine(LauncherApp.Root, "src", "Launcher\\LauncherStarter");
 
-        // The first line of the output (the host's events, the launcher's log) that holds the text
-        private static async Task<string> Line(LauncherApp app, string text)
+        // The first line of the output (the host's events, the launcher's log) that holds the texts
+        private static async Task<string> Line(LauncherApp app, params string[] texts)
         {
             string line = null;
-            await LauncherApp.Until(() => Task.FromResult((line = app.Logged().Split('\n').FirstOrDefault(l => l.Contains(text))) != null), text);
+            await LauncherApp.Until(() => Task.FromResult((line = app.Logged().Split('\n').FirstOrDefault(l => texts.All(l.Contains))) != null), string.Join(" ", texts));
             return line;
         }
 
@@ -33,12 +33,13 @@ namespace Launcher.Tests
 
         private static string BridgeFile(LauncherApp app) => File.ReadAllText(Path.Combine(app.Dir, "bridge.json"));
 
-        // Opens the update window as the bridge service asks for it
+        // Opens the update window as the bridge service asks for it. Its event is read from the
+        // host's output, which stays when the launcher quits at once and the host ends with it.
         private static async Task<int> Update(LauncherApp app, object version = null)
         {
             await app.Post(app.ApiUrl + "/stub/app-version", version ?? new { });
             await LauncherApp.Until(async () => (int)(await app.Post(app.BridgeUrl + "/update-launcher", new { contents = "pc01" }))["sent"] > 0, "the launcher listening");
-            return (int)(await app.WaitEvent(e => (string)e["type"] == "loaded" && LauncherApp.Url(e).Contains("/LauncherUpdate/Index?contents=pc01"), "update window"))["window"];
+            return (int)JsonNode.Parse(await Line(app, "\"type\":\"loaded\"", "/LauncherUpdate/Index?contents=pc01"))["window"];
         }
 
         [Fact]
