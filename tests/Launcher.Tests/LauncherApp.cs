@@ -256,13 +256,26 @@ namespace Launcher.Tests
             await Task.CompletedTask;
         }
 
+        // Ports handed out in this run: the system can give a freed port again, and one start's
+        // ports must all differ (a second listener on a port fails its start)
+        private static readonly System.Collections.Generic.HashSet<int> Ports = new();
+
         private static int FreePort()
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            var port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            while (true)
+            {
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                var port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                lock (Ports)
+                {
+                    if (Ports.Add(port))
+                    {
+                        return port;
+                    }
+                }
+            }
         }
 
         private static string FindRoot()
