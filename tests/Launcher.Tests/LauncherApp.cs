@@ -262,20 +262,16 @@ namespace Launcher.Tests
 
         private static int FreePort()
         {
-            while (true)
+            int port;
+            do
             {
                 var l = new TcpListener(IPAddress.Loopback, 0);
                 l.Start();
-                var port = ((IPEndPoint)l.LocalEndpoint).Port;
+                port = ((IPEndPoint)l.LocalEndpoint).Port;
                 l.Stop();
-                lock (Ports)
-                {
-                    if (Ports.Add(port))
-                    {
-                        return port;
-                    }
-                }
             }
+            while (!Ports.Add(port));
+            return port;
         }
 
         private static string FindRoot()
